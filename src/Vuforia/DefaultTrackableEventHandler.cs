@@ -215,9 +215,8 @@ namespace Vuforia {
                             DownloadConstant();
                             break;
                         case "Link":
-                            // This reads the marker's own Assets entry, not target. A Special
-                            // drawn as Link therefore opens the marker's Url.
-                            Application.OpenURL((string)UpdateTargets.config["Assets"][mTrackableBehaviour.TrackableName]["Url"]);
+                            // Link reads target, so a drawn Special opens its own Url.
+                            Application.OpenURL((string)target["Url"]);
                             break;
                         case "Video":
                             GameObject Video = Instantiate(Resources.Load("VideoPlayer") as GameObject);
