@@ -36,19 +36,19 @@ public class AssetLoader : MonoBehaviour {
 				Debug.Log ("Błąd pobierania " + Url + ": " + www.error);
 			} else {
 				AssetBundle bundle = www.assetBundle;
-				if (!naZnaczniku) {
-					Instantiate (bundle.LoadAsset (Name), Vector3.zero, Quaternion.identity);
-				} else if (dostepnosc) {
-					GameObject model = Instantiate (bundle.LoadAsset (Name), Vector3.zero, Quaternion.identity) as GameObject;
-					model.transform.parent = GameObject.Find (target).transform;
-					model.transform.localPosition = new Vector3 (PozX, PozY, PozZ);
-					model.transform.localEulerAngles = new Vector3 (RotX, RotY, RotZ);
-					model.transform.localScale = new Vector3 (Scale, Scale, Scale);
-					model.tag = "TempObject";
-				} else {
+				if (naZnaczniku && !dostepnosc) {
 					// The marker was lost while downloading: back to scanning.
 					Settings.UIScanningActive (true);
 					Settings.where = "skanowanie";
+				} else {
+					GameObject model = Instantiate (bundle.LoadAsset (Name), Vector3.zero, Quaternion.identity) as GameObject;
+					if (naZnaczniku) {
+						model.transform.parent = GameObject.Find (target).transform;
+						model.transform.localPosition = new Vector3 (PozX, PozY, PozZ);
+						model.transform.localEulerAngles = new Vector3 (RotX, RotY, RotZ);
+						model.transform.localScale = new Vector3 (Scale, Scale, Scale);
+						model.tag = "TempObject";
+					}
 				}
 				bundle.Unload (false);
 			}

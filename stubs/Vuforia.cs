@@ -39,12 +39,11 @@ namespace Vuforia {
 	}
 
 	public class ObjectTracker {
-		public bool extendedTracking;
 		public DataSet CreateDataSet () { return new DataSet (); }
 		public bool ActivateDataSet (DataSet dataSet) { return true; }
 		public bool Start () { return true; }
 		public void Stop () { }
-		public bool PersistExtendedTracking (bool on) { extendedTracking = on; return true; }
+		public bool PersistExtendedTracking (bool on) { return true; }
 	}
 
 	public static class VuforiaUnity {
