@@ -49,7 +49,7 @@ public static class Program {
 		switch (w.FirstOrDefault ()) {
 		case "found":
 		case "lost":
-			TrackableBehaviour tb = Engine.live.Select (g => g.GetComponent<TrackableBehaviour> ()).FirstOrDefault (t => t != null && t.TrackableName == w[1]);
+			TrackableBehaviour tb = TrackerManager.Instance.GetStateManager ().GetTrackableBehaviours ().FirstOrDefault (t => t.TrackableName == w[1]);
 			if (tb == null) Console.WriteLine ("No marker " + w[1]);
 			else tb.SetStatus (w[0] == "found" ? TrackableBehaviour.Status.TRACKED : TrackableBehaviour.Status.NOT_FOUND);
 			break;

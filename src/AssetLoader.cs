@@ -17,7 +17,7 @@ public class AssetLoader : MonoBehaviour {
 
 	// The handler has already given test1 a fresh Version, so it is downloaded anew each time.
 	public IEnumerator DownloadTest1 () {
-		return Pobierz (true);
+		return DownloadAssetBundle ();
 	}
 
 	// The model stays at the world origin, neither parented nor tagged, so losing the marker keeps it.
