@@ -148,7 +148,7 @@ public class SYVIRIO_DownloadTarget : MonoBehaviour
                         // Version is stored as a string and truncated to an int, so "2.7" becomes
                         // 2. Text that is not a number throws here.
                         int Version = (int)double.Parse((string)config["Assets"][tb.TrackableName]["Version"],
-                                                        System.Globalization.NumberStyles.Float);
+                                                        System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
 
                         string modelName = (string)config["Assets"][tb.TrackableName]["Name"];
                         Debug.Log("Starting to download model: " + modelName +". From URL: " + Url + ". Version: " + Version + ". TrackableName: " + tb.TrackableName);

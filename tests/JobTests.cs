@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -38,6 +39,13 @@ public class JobTests : IDisposable {
 		if (instructionSeen) PlayerPrefs.SetInt ("Instrukcja", 1);
 		Program.Start (Server, Data);
 		Run ("wait 1");
+	}
+
+	// A Polish phone takes a decimal comma; the config's numbers keep their dot.
+	void PolishPhone () {
+		CultureInfo.CurrentCulture = new CultureInfo ("pl-PL");
+		string config = Path.Combine (Server, "config.json");
+		File.WriteAllText (config, File.ReadAllText (config).Replace ("\"Version\": \"1\"", "\"Version\": \"1.0\""));
 	}
 
 	void StartSyvirio () {
@@ -98,6 +106,7 @@ public class JobTests : IDisposable {
 
 	[Fact]
 	public void Job3_AnAssetIsPlacedOnItsMarkerWhenFoundAndRemovedWhenLost () {
+		PolishPhone ();
 		Start ();
 		Run ("found model_01");
 		Assert.True (Obj ("Ladowanie").activeSelf);
@@ -171,6 +180,7 @@ public class JobTests : IDisposable {
 
 	[Fact]
 	public void LostUndoesWhatEachTypeSetUp () {
+		PolishPhone ();
 		Start ();
 		Run ("found model_01", "lost model_01");
 		Assert.Equal ("ar", Settings.where);
@@ -220,13 +230,14 @@ public class JobTests : IDisposable {
 
 	[Fact]
 	public void Job4_SyvirioDownloadsItsModelPlaysTheIntroThenShowsModelAndButtons () {
+		PolishPhone ();
 		StartSyvirio ();
 		Assert.True (Obj ("DownloadTarget"));
 		Assert.False (Obj ("model_01").activeSelf);
 		Assert.False (Obj ("load").activeSelf);
 		Assert.True (Obj ("videoPlayer").activeSelf);
 		Assert.False (Obj ("test01").activeSelf);
-		Run ("wait " + (Program.VideoLength + 2.5f));
+		Run ("wait " + (Program.VideoLength + 2.5f).ToString (CultureInfo.InvariantCulture));
 		Assert.False (Obj ("httpBtn").activeSelf);
 		Run ("wait 1");
 		Assert.True (Obj ("httpBtn").activeSelf);

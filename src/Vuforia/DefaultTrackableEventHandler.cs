@@ -320,28 +320,28 @@ namespace Vuforia {
             content.Url = (string)target["Android"];
             // Numbers arrive as JSON strings, are parsed as double, then cast. "2.0" gives 2 and
             // "2.7" truncates to 2.
-            content.Version = (int) double.Parse (((string)target["Version"]), System.Globalization.NumberStyles.Float);
-            sideVersion = (int) double.Parse (((string)target["sideVersion"]), System.Globalization.NumberStyles.Float);
+            content.Version = (int) double.Parse (((string)target["Version"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+            sideVersion = (int) double.Parse (((string)target["sideVersion"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
 
             // The b-prefixed layout applies only when the phone is held sideways and the entry has
             // sideVersion 1. PlayerPrefs records which layout was used.
             if (position =="side" & sideVersion == 1){
-                content.Scale = (float) double.Parse (((string)target["bScale"]), System.Globalization.NumberStyles.Float);
-                content.PozX = (float) double.Parse (((string)target["bPozX"]), System.Globalization.NumberStyles.Float);
-                content.PozY = (float) double.Parse (((string)target["bPozY"]), System.Globalization.NumberStyles.Float);
-                content.PozZ = (float) double.Parse (((string)target["bPozZ"]), System.Globalization.NumberStyles.Float);
-                content.RotX = (float) double.Parse (((string)target["bRotX"]), System.Globalization.NumberStyles.Float);
-                content.RotY = (float) double.Parse (((string)target["bRotY"]), System.Globalization.NumberStyles.Float);
-                content.RotZ = (float) double.Parse (((string)target["bRotZ"]), System.Globalization.NumberStyles.Float);
+                content.Scale = (float) double.Parse (((string)target["bScale"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.PozX = (float) double.Parse (((string)target["bPozX"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.PozY = (float) double.Parse (((string)target["bPozY"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.PozZ = (float) double.Parse (((string)target["bPozZ"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.RotX = (float) double.Parse (((string)target["bRotX"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.RotY = (float) double.Parse (((string)target["bRotY"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.RotZ = (float) double.Parse (((string)target["bRotZ"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                 PlayerPrefs.SetInt("sideVersion",1);
             } else {
-                content.Scale = (float) double.Parse (((string)target["Scale"]), System.Globalization.NumberStyles.Float);
-                content.PozX = (float) double.Parse (((string)target["PozX"]), System.Globalization.NumberStyles.Float);
-                content.PozY = (float) double.Parse (((string)target["PozY"]), System.Globalization.NumberStyles.Float);
-                content.PozZ = (float) double.Parse (((string)target["PozZ"]), System.Globalization.NumberStyles.Float);
-                content.RotX = (float) double.Parse (((string)target["RotX"]), System.Globalization.NumberStyles.Float);
-                content.RotY = (float) double.Parse (((string)target["RotY"]), System.Globalization.NumberStyles.Float);
-                content.RotZ = (float) double.Parse (((string)target["RotZ"]), System.Globalization.NumberStyles.Float);
+                content.Scale = (float) double.Parse (((string)target["Scale"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.PozX = (float) double.Parse (((string)target["PozX"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.PozY = (float) double.Parse (((string)target["PozY"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.PozZ = (float) double.Parse (((string)target["PozZ"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.RotX = (float) double.Parse (((string)target["RotX"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.RotY = (float) double.Parse (((string)target["RotY"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                content.RotZ = (float) double.Parse (((string)target["RotZ"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                 PlayerPrefs.SetInt("sideVersion",0);
             }
 
@@ -366,7 +366,7 @@ namespace Vuforia {
             content.Name = (string)UpdateTargets.config["Assets"][mTrackableBehaviour.TrackableName]["Name"];
             Debug.Log("content.Name "+content.Name);
             content.Url = (string)UpdateTargets.config["Assets"][mTrackableBehaviour.TrackableName]["Android"];
-            content.Version = (int) double.Parse (((string)UpdateTargets.config["Assets"][mTrackableBehaviour.TrackableName]["Version"]), System.Globalization.NumberStyles.Float);
+            content.Version = (int) double.Parse (((string)UpdateTargets.config["Assets"][mTrackableBehaviour.TrackableName]["Version"]), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
             StartCoroutine(content.DownloadConstant());
         }
 
