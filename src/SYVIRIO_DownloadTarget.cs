@@ -78,7 +78,8 @@ public class SYVIRIO_DownloadTarget : MonoBehaviour
     public void setModel(bool active)
     {
         SYVIRIO_Model.SetActive(active);
-        if (active)
+        // rodzic is set only when the download succeeded.
+        if (active && rodzic != null)
         {
             Renderer[] rendererComponents = rodzic.GetComponentsInChildren<Renderer>(false);
             Collider[] colliderComponents = rodzic.GetComponentsInChildren<Collider>(false);

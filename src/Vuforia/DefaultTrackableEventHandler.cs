@@ -288,7 +288,7 @@ namespace Vuforia {
                     break;
                 case "Constant":
                     GameObject cam = GameObject.FindGameObjectWithTag("ARCAMERA");
-                    cam.transform.rotation = new Quaternion(0,0,0,0);
+                    cam.transform.rotation = Quaternion.identity;
                     cam.transform.position = new Vector3(0,3,-30);
                     break;
                 case "Link":
