@@ -9,13 +9,13 @@ using Xunit;
 
 // Each test starts the example's scenes on a copy of example/serwer (a file:// server) and drives them with
 // the example's commands. The engine stand-in's state is static: the tests of this one class run in turn.
-public class JobTests : IDisposable {
+public class AppTests : IDisposable {
 	readonly string dir = Directory.CreateTempSubdirectory ().FullName;
 	readonly StringWriter log = new StringWriter ();
 	string Server { get { return Path.Combine (dir, "serwer"); } }
 	string Data { get { return Path.Combine (dir, "dane"); } }
 
-	public JobTests () {
+	public AppTests () {
 		Directory.CreateDirectory (Server);
 		foreach (string f in Directory.GetFiles (Path.Combine (AppContext.BaseDirectory, "serwer")))
 			File.Copy (f, Path.Combine (Server, Path.GetFileName (f)));
@@ -66,7 +66,7 @@ public class JobTests : IDisposable {
 	}
 
 	[Fact]
-	public void Job1_InstructionPlaysOnFirstStartThenHidesAndIsRemembered () {
+	public void InstructionPlaysOnFirstStartThenHidesAndIsRemembered () {
 		Start (instructionSeen: false);
 		Run ("found menu_01", "wait 0.1", "lost menu_01", "wait 1.9");
 		Assert.Equal ((string)MultiLanguages.languagepack["pl"]["instr_skanuj"], Text ("tekst"));
@@ -93,7 +93,7 @@ public class JobTests : IDisposable {
 	}
 
 	[Fact]
-	public void Job2_ConfigAndDatasetComeFromTheServerAndEveryMarkerGetsAHandler () {
+	public void ConfigAndDatasetComeFromTheServerAndEveryMarkerGetsAHandler () {
 		Start ();
 		Assert.Equal (File.ReadAllText (Path.Combine (Server, "config.json")), PlayerPrefs.GetString ("Config"));
 		Assert.Equal ("https://www.bank.example/oferta", (string)UpdateTargets.config["Assets"]["link_01"]["Url"]);
@@ -105,7 +105,7 @@ public class JobTests : IDisposable {
 	}
 
 	[Fact]
-	public void Job3_AnAssetIsPlacedOnItsMarkerWhenFoundAndRemovedWhenLost () {
+	public void AnAssetIsPlacedOnItsMarkerWhenFoundAndRemovedWhenLost () {
 		PolishPhone ();
 		Start ();
 		Run ("found model_01");
@@ -229,7 +229,7 @@ public class JobTests : IDisposable {
 	}
 
 	[Fact]
-	public void Job4_SyvirioDownloadsItsModelPlaysTheIntroThenShowsModelAndButtons () {
+	public void SyvirioDownloadsItsModelPlaysTheIntroThenShowsModelAndButtons () {
 		PolishPhone ();
 		StartSyvirio ();
 		Assert.True (Obj ("DownloadTarget"));
@@ -251,14 +251,14 @@ public class JobTests : IDisposable {
 	}
 
 	[Fact]
-	public void Job5_HttpButtonOpensTheBankPage () {
+	public void HttpButtonOpensTheBankPage () {
 		StartSyvirio ();
 		Run ("send UI httpBtnClicked");
 		Assert.Contains ("OpenURL https://www.bank.example/praktyki", log.ToString ());
 	}
 
 	[Fact]
-	public void Job6_ResetButtonRestartsTest01 () {
+	public void ResetButtonRestartsTest01 () {
 		StartSyvirio ();
 		Run ("wait 9", "found bank_18_08_01", "send UI resetBtnClicked");
 		Assert.True (Obj ("test01").activeSelf);
@@ -266,7 +266,7 @@ public class JobTests : IDisposable {
 	}
 
 	[Fact]
-	public void Job7_EscapeQuits () {
+	public void EscapeQuits () {
 		StartSyvirio ();
 		Run ("key Escape");
 		Assert.True (Application.quit);
