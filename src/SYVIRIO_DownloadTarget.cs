@@ -78,13 +78,6 @@ public class SYVIRIO_DownloadTarget : MonoBehaviour
     public void setModel(bool active)
     {
         SYVIRIO_Model.SetActive(active);
-        // rodzic is set only when the download succeeded.
-        if (active && rodzic != null)
-        {
-            Renderer[] rendererComponents = rodzic.GetComponentsInChildren<Renderer>(false);
-            Collider[] colliderComponents = rodzic.GetComponentsInChildren<Collider>(false);
-    
-        }
     }
 
 
@@ -235,11 +228,6 @@ public class SYVIRIO_DownloadTarget : MonoBehaviour
                     target.GetComponent<SYVIRIO_DefaultTrackableEventHandler>().mainGO.SetActive(false);
 
 
-                    Renderer[] rendererComponents = rodzic.GetComponentsInChildren<Renderer>(true);
-
-                    Collider[] colliderComponents = rodzic.GetComponentsInChildren<Collider>(true);
-
-
                 }
 
 
@@ -257,6 +245,7 @@ public class SYVIRIO_DownloadTarget : MonoBehaviour
 
         // Setting ready lets Update tell the UI that loading is finished on the next frame. This
         // runs even when the download failed.
-        yield return ready = true;
+        ready = true;
+        yield return null;
 	}
 }
