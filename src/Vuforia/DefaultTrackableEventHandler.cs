@@ -220,12 +220,12 @@ namespace Vuforia {
                             break;
                         case "Video":
                             GameObject Video = Instantiate(Resources.Load("VideoPlayer") as GameObject);
-                            GameObject Obj = GameObject.Find(mTrackableBehaviour.TrackableName);
+                            GameObject Marker = GameObject.Find(mTrackableBehaviour.TrackableName);
                             // Video reads target, so a drawn Special supplies its own Url.
                             Video.GetComponent<VideoPlaybackBehaviour>().m_path = (string)target["Url"];
                             // Parenting to the marker object makes the player follow the marker.
                             // The TempObject tag lets OnTrackingLost find and destroy it.
-                            Video.transform.parent = Obj.transform;
+                            Video.transform.parent = Marker.transform;
                             Video.gameObject.tag = "TempObject";
                             Debug.Log("Zaimportuj wideo");
                             break;
